@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Input;
 using Manager.Models;
 using Manager.Operations;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Manager.ViewModels
 {

@@ -1,13 +1,15 @@
-using Manager.Commands;
 using Manager.Models;
 using Manager.Operations;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
 
 namespace Manager.ViewModels
 {
@@ -71,9 +73,17 @@ namespace Manager.ViewModels
             // Hide clear and save error log buttons
             Visibility = "Hidden";
         }
+        /// <summary>
+        /// Writes every row, heading first, one line each with its cells separated by tabs.
+        /// Cancelling the dialog writes nothing.
+        /// </summary>
         private void SaveErrorLog()
         {
+            SaveFileDialog dialog = new SaveFileDialog() { FileName = "ErrorLog.txt", Filter = "Text files (*.txt)|*.txt" };
+            if (dialog.ShowDialog() != true)
+                return;
 
+            File.WriteAllLines(dialog.FileName, ErrorLogs.Select(log => log.Source + "\t" + log.Object + "\t" + log.Error));
         }
         private void LogError(Object a_dictionary)
         {

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Manager.Models;
 using Manager.Operations;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 namespace Manager.ViewModels
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using IO;
 using System.IO.Ports;
 using System.Windows;
 using System.Windows.Controls;

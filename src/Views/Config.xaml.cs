@@ -1,12 +1,8 @@
 using Manager.Properties;
-using Manager.Resources.ProductConfig;
 using OxyPlot;
 using System.Windows;
 using System.Windows.Controls;
 using Manager.Resources.Languages;
-using Modbus;
-using Manager.Logging;
-using IO;
 
 namespace Manager.Views
 {
