@@ -63,6 +63,7 @@ namespace Manager.ViewModels
             set
             {
                 _selected_com_port = value;
+                NotifyPropertyChanged("SelectedComPort");
             }
         }
 
