@@ -240,8 +240,8 @@ namespace Manager.Operations
         }
 
         /// <summary>
-        /// Handlers are added each time this branch runs, so if the same window object is shown
-        /// again after a hide, Closing and Closed fire one extra handler per earlier call.
+        /// Handlers are removed before they are added, so a window shown again after a hide keeps
+        /// one Closing and one Closed handler.
         /// </summary>
         public void CreateWindow()
         {
@@ -249,6 +249,8 @@ namespace Manager.Operations
             // This is to prevent multiple instances of this window being opened
             if (!WindowOpen)
             {
+                error.Closing -= HideWindow;
+                error.Closed -= CloseWindow;
                 error.Closing += HideWindow;
                 error.Closed += CloseWindow;
                 error.Show();
@@ -421,8 +423,8 @@ namespace Manager.Operations
         }
 
         /// <summary>
-        /// Handlers are added on every pass through this branch, and since the window is only ever
-        /// hidden, each reopen adds another subscription.
+        /// The window is only ever hidden, so handlers are removed before they are added again on
+        /// each reopen.
         /// </summary>
         public void CreateWindow()
         {
@@ -430,6 +432,8 @@ namespace Manager.Operations
             // This is to prevent multiple instances of this window being opened
             if (WindowOpen == false)
             {
+                modbus_packet.Closing -= HideWindow;
+                modbus_packet.Closed -= CloseWindow;
                 modbus_packet.Closing += HideWindow;
                 modbus_packet.Closed += CloseWindow;
 

@@ -104,9 +104,8 @@ namespace Manager.ViewModels
                 // Auto update stop bit combobox depending on the selected parity
                 switch (_selected_parity.Parity)
                 {
-                    // The cases compare against fixed English words, while the list items use
-                    // localised text. Outside English, the automatic choice may not apply.
-                    case "None":
+                    // The cases compare against the same localised text as the list items.
+                    case var parity when parity == Resources.Languages.Language.None:
                         // In the constructor, parity is set before StopBits is built. The null
                         // check skips the automatic choice there, and the stored stop-bit setting
                         // is applied afterwards.
@@ -117,8 +116,8 @@ namespace Manager.ViewModels
                             NotifyPropertyChanged("ComboBoxStopBits");
                         }
                         break;
-                    case "Odd":
-                    case "Even":
+                    case var parity when parity == Resources.Languages.Language.Odd ||
+                                         parity == Resources.Languages.Language.Even:
                         if (StopBits != null)
                         {
                             SelectedStopBit = StopBits[0];
@@ -634,6 +633,8 @@ namespace Manager.ViewModels
                         if (!OpenSerialPort())
                         {
                             Mediator.Publish("BackAndForthComms", "Cannot open serial port " + _probe.ComPort);
+                            // MsgRxd may still hold an earlier request's reply.
+                            Probe.MsgRxd = false;
                             Probe.Status = MainProbe.State.CONNECTED;
                             Mediator.Publish("CommsViewModelUpdateGUI", null);
                             return;
@@ -716,18 +717,18 @@ namespace Manager.ViewModels
                                     Mediator.Publish("LogError", dic);
                                     // A reply that fails to parse skips to the next attempt while
                                     // MsgRxd is still false. If all attempts fail this way, the
-                                    // request ends as NO_RESPONSE, which overwrites the parse
-                                    // error.
+                                    // request ends with the parse error.
                                     continue;
                                 }
                             }
                             catch (Exception)
                             {
                                 Mediator.Publish("BackAndForthComms", "Parse Modbus Message threw a critical error.");
+                                // A reply that was not decoded is not counted as received.
+                                Probe.ActiveError = MainProbe.ErrorCodes.INVALID_RESPONSE;
+                                continue;
                             }
 
-                            // This is also reached after the parser throws, so the reply is
-                            // counted as received even though it was not decoded.
                             Probe.MsgRxd = true;
 
                             if (Probe.Status != MainProbe.State.UPDATING)
@@ -764,10 +765,11 @@ namespace Manager.ViewModels
                 }
                 // An exception reply or a silent device uses up every attempt and leaves MsgRxd
                 // false. The whole payload is then abandoned at this packet, and later packets are
-                // never sent.
+                // never sent. An error already set by a refused or exception reply is kept.
                 if (!Probe.MsgRxd)
                 {
-                    Probe.ActiveError = MainProbe.ErrorCodes.NO_RESPONSE;
+                    if (Probe.ActiveError == MainProbe.ErrorCodes.NONE)
+                        Probe.ActiveError = MainProbe.ErrorCodes.NO_RESPONSE;
                     Probe.Status = MainProbe.State.CONNECTED;
                     Mediator.Publish("CommsViewModelUpdateGUI", null);
                     return;
@@ -1008,9 +1010,8 @@ namespace Manager.ViewModels
                 {
                     var task = _serialPort.BaseStream.ReadAsync(a_rx_buffer, a_rx_buff_index, bytesToRead, cts.Token);
                     task.Wait();
-                    // The number of bytes counted is what BytesToRead reported before the read,
-                    // not the value the read task returned.
-                    bytesRead = bytesToRead;
+                    // The read may return fewer bytes than BytesToRead reported.
+                    bytesRead = task.Result;
                 }
                 catch (Exception ex)
                 {

@@ -68,7 +68,7 @@ namespace Manager.ViewModels
             ErrorLogs.Clear();
             
             // Add heading
-            ErrorLogs.Add(new ErrorLog() { Colour = "Black", FontWeight = "Normal", Source = "Source", Object = "Cause", Error = "Error" });
+            ErrorLogs.Add(new ErrorLog() { Colour = "#f47b2b", FontWeight = "Bold", Source = "Source", Object = "Cause", Error = "Error" });
 
             // Hide clear and save error log buttons
             Visibility = "Hidden";
@@ -83,7 +83,15 @@ namespace Manager.ViewModels
             if (dialog.ShowDialog() != true)
                 return;
 
-            File.WriteAllLines(dialog.FileName, ErrorLogs.Select(log => log.Source + "\t" + log.Object + "\t" + log.Error));
+            // A file that is locked or may not be written is logged instead of ending the program.
+            try
+            {
+                File.WriteAllLines(dialog.FileName, ErrorLogs.Select(log => log.Source + "\t" + log.Object + "\t" + log.Error));
+            }
+            catch (Exception ex)
+            {
+                Mediator.Publish("LogError", new Dictionary<string, string>() { { "Source", "ErrorLog" }, { "Object", "File" }, { "Error", ex.Message } });
+            }
         }
         private void LogError(Object a_dictionary)
         {
