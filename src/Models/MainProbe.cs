@@ -25,11 +25,11 @@ namespace Manager.Models
         /// <summary>
         /// New probes start disconnected.
         /// </summary>
-        private State _connected = State.DISCONNECTED;
+        private State _status = State.DISCONNECTED;
         public State Status
         {
-            get { return _connected; }
-            set { _connected = value; }
+            get { return _status; }
+            set { _status = value; }
         }
 
         private bool _msg_rxd = false;

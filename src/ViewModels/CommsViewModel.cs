@@ -708,13 +708,13 @@ namespace Manager.ViewModels
                                 if (!_modbus_packet_encoder.ParseModbusMessage(Probe, dictionary, _probe.BytesRxd))
                                 {
                                     System.Diagnostics.Trace.WriteLine("Rx: " + BitConverter.ToString(new ArraySegment<byte>(_probe.RxBuff, 0, _probe.BytesRxd).ToArray()));
-                                    Dictionary<string, string> dic = new()
+                                    Dictionary<string, string> errorDictionary = new()
                                     {
                                         { "Source", "CommsToolbar" },
                                         { "Object", "Probe" },
                                         { "Error", Probe.ActiveError.ToString() }
                                     };
-                                    Mediator.Publish("LogError", dic);
+                                    Mediator.Publish("LogError", errorDictionary);
                                     // A reply that fails to parse skips to the next attempt while
                                     // MsgRxd is still false. If all attempts fail this way, the
                                     // request ends with the parse error.
@@ -917,13 +917,13 @@ namespace Manager.ViewModels
 
                 if (!Probe.MsgRxd)
                 {
-                    Dictionary<string, string> darray = new()
+                    Dictionary<string, string> errorDictionary = new()
                     {
                         { "Source", "CommsToolbar" },
                         { "Object", "Probe" },
                         { "Error", Probe.ActiveError.ToString() }
                     };
-                    Mediator.Publish("LogError", darray);
+                    Mediator.Publish("LogError", errorDictionary);
                     return false;
                 }
             }
@@ -1032,13 +1032,13 @@ namespace Manager.ViewModels
         {
             int MaxNbBytes = 100000;
             int BytesRecvd = 0;
-            int c = 0;
+            int passCount = 0;
 
             // Read the data from the serial buffer
             do
             {
                 Thread.Sleep(100); // How long this goes on for depends on the write buffer size and baud rate
-                c++;
+                passCount++;
 
                 if (!_serialPort.IsOpen)
                 {
@@ -1068,7 +1068,7 @@ namespace Manager.ViewModels
                     // The check looks only at the most recent read. An empty read after the fifth
                     // pass (about 500 ms at 100 ms per pass) ends listening, even if earlier
                     // passes did receive bytes.
-                    if (_probe.BytesRxd == 0 && c > 5)
+                    if (_probe.BytesRxd == 0 && passCount > 5)
                     {
                         // Something isn't working
                         _serialPort.Close();

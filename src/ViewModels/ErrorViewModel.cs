@@ -97,10 +97,10 @@ namespace Manager.ViewModels
         {
             // Throws InvalidCastException if the published payload is not a Dictionary<string,
             // string>.
-            Dictionary<string, string> _dict = (Dictionary<string, string>)a_dictionary;
+            Dictionary<string, string> dictionary = (Dictionary<string, string>)a_dictionary;
 
             // Check for parameters
-            if (!(_dict.ContainsKey("Source") && _dict.ContainsKey("Object")) || !(_dict.ContainsKey("Error")))
+            if (!(dictionary.ContainsKey("Source") && dictionary.ContainsKey("Object")) || !(dictionary.ContainsKey("Error")))
             {
                 // Reports lacking any of Source, Object or Error are dropped entirely, with only a
                 // trace message.
@@ -112,15 +112,15 @@ namespace Manager.ViewModels
             Application.Current.Dispatcher.Invoke(new Action(() => {
                 // Runs on the UI thread because the bound collection must change there; Invoke
                 // blocks until it finishes. Five trailing spaces pad each cell.
-                ErrorLogs.Add(new ErrorLog() { Colour = "Black", FontWeight = "Normal", Source = _dict["Source"] + "     ", Object = _dict["Object"] + "     ", Error = _dict["Error"] + "     "});
+                ErrorLogs.Add(new ErrorLog() { Colour = "Black", FontWeight = "Normal", Source = dictionary["Source"] + "     ", Object = dictionary["Object"] + "     ", Error = dictionary["Error"] + "     "});
                 Visibility = "Visible";
             }));
 
             // Show error log
-            if (_dict.ContainsKey("PopUp"))
+            if (dictionary.ContainsKey("PopUp"))
             {
                 // Exact, case-sensitive match, so "true" or "1" never opens the window.
-                if (_dict["PopUp"] == "True")
+                if (dictionary["PopUp"] == "True")
                 {
                     Mediator.Publish("ShowErrorsWindow", null);
                 }
