@@ -22,10 +22,9 @@ namespace Manager
         public MainWindow()
         {
 
-            var culture = CultureInfo.InstalledUICulture;
             // Set before the title lookup and InitializeComponent so the caption and all resource
             // strings load in the installed UI language.
-            Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture.Name);
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo(CultureInfo.InstalledUICulture.Name);
             var version = Assembly.GetExecutingAssembly().GetName().Version;
 
             if (version != null)

@@ -40,9 +40,8 @@ namespace Manager.Models
         public object Payload
         {
             get { return _payload; }
-            // The dynamic cast moves the type check to run time, so only a byte array or null can
-            // be stored.
-            set { _payload = (dynamic)value; }
+            // Only a byte array or null can be stored.
+            set { _payload = (byte[])value; }
         }
 
         /// <summary>

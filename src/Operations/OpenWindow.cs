@@ -437,8 +437,6 @@ namespace Manager.Operations
                 modbus_packet.Closing += HideWindow;
                 modbus_packet.Closed += CloseWindow;
 
-                ModbusPacketViewModel ctx = (ModbusPacketViewModel)modbus_packet.DataContext;
-
                 modbus_packet.Show();
 
                 WindowOpen = true;
@@ -482,8 +480,6 @@ namespace Manager.Operations
         public void HideWindow(object sender, System.ComponentModel.CancelEventArgs e)
         {
             WindowOpen = false;
-
-            ModbusPacketViewModel ctx = (ModbusPacketViewModel)modbus_packet.DataContext;
 
             e.Cancel = true;
             modbus_packet.Hide();

@@ -707,7 +707,7 @@ namespace Manager.ViewModels
                             {
                                 if (!_modbus_packet_encoder.ParseModbusMessage(Probe, dictionary, _probe.BytesRxd))
                                 {
-                                    System.Diagnostics.Trace.WriteLine("Rx: " + BitConverter.ToString(new ArraySegment<byte>(_probe.RxBuff, 0, _probe.BytesRxd).ToArray()));
+                                    Trace.WriteLine("Rx: " + BitConverter.ToString(new ArraySegment<byte>(_probe.RxBuff, 0, _probe.BytesRxd).ToArray()));
                                     Dictionary<string, string> errorDictionary = new()
                                     {
                                         { "Source", "CommsToolbar" },
@@ -963,7 +963,6 @@ namespace Manager.ViewModels
 
         private bool WriteToSerialPort(byte[] a_tx_buff)
         {
-            int BytesSent = 0;
             try
             {
                 _serialPort.Write(a_tx_buff, 0, a_tx_buff.Length);

@@ -66,7 +66,7 @@ namespace Manager.ViewModels
             // marshalling.
             _timer = new DispatcherTimer(DispatcherPriority.Render);
             _timer.Interval = TimeSpan.FromSeconds(1);
-            _timer.Tick += new EventHandler(TimerElapsed);           
+            _timer.Tick += TimerElapsed;           
             _timer.Start();
 
             // The error view model is created once and kept, so errors survive closing and
@@ -75,7 +75,7 @@ namespace Manager.ViewModels
             windowErrors.AttachViewModel(ErrorVM);
             // Lets other parts of the program raise the error window through the mediator; the
             // payload is not used.
-            Mediator.Subscribe("ShowErrorsWindow", s_dict => ShowErrorsWindow(s_dict));
+            Mediator.Subscribe("ShowErrorsWindow", ShowErrorsWindow);
         }
         private bool ButtonIsEnabled()
         {        
